@@ -1,0 +1,1 @@
+public enum BlockType {Base, DemiCube, Wheel, Reactor}

@@ -1,0 +1,1 @@
+public enum Deploy {Nothing, Components, Colors, Menu}

@@ -1,0 +1,1 @@
+public enum GUIState {Title,Help,Gallery,InGame}

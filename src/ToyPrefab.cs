@@ -1,0 +1,1 @@
+public enum ToyPrefab {Truck,Mill,Shuttle,Devil,Copter}

@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class iAd : MonoBehaviour {
+
+	void Start () {
+	}
+	
+	void Update () {
+	
+	}
+	
+	void OnApplicationQuit () {
+	}	
+	
+}
