@@ -228,7 +228,7 @@ public class BlocksManager : MonoBehaviour {
 				if(Input.touchCount == 1)
 				{
 					Touch touch = Input.GetTouch(0);
-					if(touch.phase == TouchPhase.Ended && GUIManager.deploy == DEPLOY_MODE.NONE)
+					if(touch.phase == TouchPhase.Ended && GUIManager.deploy == Deploy.Nothing)
 					{ 
 						//shoot rays to the touch point (unless user taps into control menu)
                         if(!GUIManager.IsOnStuff( Input.GetTouch(0).position))
@@ -246,7 +246,7 @@ public class BlocksManager : MonoBehaviour {
 					RaycastHit hit;
 					bool isHit = Physics.Raycast(ray, out hit);
 					//check the distance of the hit block from viewer
-					if (isHit && ((cameraManager.Mode == CameraMode.Grab && hit.distance <= grabDistance) || (cameraManager.Mode == CameraMode.Quake)))
+					if (isHit && ((cameraManager.Mode == CameraMode.Orbital && hit.distance <= grabDistance) || (cameraManager.Mode == CameraMode.Quake)))
                     {
                         //place a block on top of the hit point
 

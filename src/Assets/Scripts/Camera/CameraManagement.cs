@@ -114,7 +114,7 @@ public class CameraManagement : MonoBehaviour {
 
         targetPosition = target.position;
 
-        if (cameraMode == CameraMode.BLOCK && target) {
+        if (cameraMode == CameraMode.Orbital && target) {
             if (adjustingDistance) {
                 distance = Mathf.Lerp(distance, targetDistance + deltaPinchDistance * zoomPinchSpeed * Time.smoothDeltaTime, Time.smoothDeltaTime * followSpeed);
                 if (distance <= targetDistance + 0.01f) {

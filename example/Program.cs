@@ -1,0 +1,140 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+
+// The host's part: hands the player's input to the game a line at a time and prints the screen after each.
+public static class Program
+{
+    private const int Steps = 20;
+    private const int SettleFrames = 60;
+
+    public static void Main()
+    {
+        Scene scene = new Scene();
+        Settle();
+        Console.Write(Print(scene));
+        string line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            if (line.Trim().Length == 0)
+            {
+                continue;
+            }
+            Console.WriteLine("> " + line.Trim());
+            Console.Write(Run(scene, line) ? Print(scene) : "commands: tap X Y, drag DX DY, pinch D, look DX DY, move H V\n");
+        }
+    }
+
+    // runs one command, then the frames until the screen settles; false when the command is unknown
+    public static bool Run(Scene scene, string command)
+    {
+        string[] words = command.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        float[] args = words.Skip(1).Select(w => float.Parse(w, CultureInfo.InvariantCulture)).ToArray();
+        int height = UnityEngine.Screen.height;
+        Vector2 centre = new Vector2(UnityEngine.Screen.width / 2, height / 2);
+        switch (words[0] + "/" + args.Length)
+        {
+            case "tap/2":
+                Vector2 at = new Vector2(args[0], height - args[1]);
+                Fingers(Finger(at, Vector2.zero, TouchPhase.Began));
+                Fingers(Finger(at, Vector2.zero, TouchPhase.Ended));
+                break;
+            case "drag/2":
+                Vector2 step = new Vector2(args[0] / Steps, -args[1] / Steps);
+                Fingers(Finger(centre, Vector2.zero, TouchPhase.Began));
+                for (int i = 1; i <= Steps; i++)
+                {
+                    Fingers(Finger(new Vector2(centre.x + i * step.x, centre.y + i * step.y), step, TouchPhase.Moved));
+                }
+                Fingers(Finger(new Vector2(centre.x + args[0], centre.y - args[1]), Vector2.zero, TouchPhase.Ended));
+                break;
+            case "pinch/1":
+                for (int i = 0; i <= Steps + 1; i++)
+                {
+                    float half = 50f + args[0] / 2 * Math.Min(i, Steps) / Steps;
+                    TouchPhase phase = i == 0 ? TouchPhase.Began : i > Steps ? TouchPhase.Ended : TouchPhase.Moved;
+                    Fingers(Finger(new Vector2(centre.x - half, centre.y), Vector2.zero, phase), Finger(new Vector2(centre.x + half, centre.y), Vector2.zero, phase));
+                }
+                break;
+            case "look/2":
+                for (int i = 0; i < Steps; i++)
+                {
+                    Frame(new FrameInput { rightButton = true, axes = { ["Mouse X"] = args[0] / Steps * 0.1f, ["Mouse Y"] = -args[1] / Steps * 0.1f } });
+                }
+                break;
+            case "move/2":
+                for (int i = 0; i < Steps; i++)
+                {
+                    Frame(new FrameInput { axes = { ["Horizontal"] = Mathf.Clamp(args[0], -1f, 1f), ["Vertical"] = Mathf.Clamp(args[1], -1f, 1f) } });
+                }
+                break;
+            default:
+                return false;
+        }
+        Settle();
+        return true;
+    }
+
+    private static Touch Finger(Vector2 position, Vector2 delta, TouchPhase phase)
+    {
+        return new Touch { position = position, deltaPosition = delta, phase = phase };
+    }
+
+    private static void Fingers(params Touch[] touches)
+    {
+        Frame(new FrameInput { touches = touches });
+    }
+
+    private static void Frame(FrameInput input)
+    {
+        Player.Frame(input);
+    }
+
+    private static void Settle()
+    {
+        for (int i = 0; i < SettleFrames; i++)
+        {
+            Frame(new FrameInput());
+        }
+    }
+
+    // the screen: the game's state, what the GUI drew, the selector and every block
+    public static string Print(Scene scene)
+    {
+        BlocksManager blocks = scene.blocksManager;
+        StringBuilder screen = new StringBuilder();
+        screen.AppendFormat("{0} | {1} | camera {2} at {3} | tool {4} | component {5} | colour {6}\n",
+            scene.guiManager.State, BlocksManager.IsPaused() ? "paused" : "playing", scene.cameraManager.Mode,
+            scene.cameraManager.transform.position, blocks.CurrentTool, blocks.CurrentBlock.name, blocks.CurrentColorIndex);
+        foreach (Drawn drawn in Player.Screen)
+        {
+            screen.AppendLine("  " + drawn);
+        }
+        screen.AppendLine("selector " + scene.selector.position);
+        foreach (Block block in blocks.toyBlocks.Values.Where(b => b).OrderBy(b => b.BlockId))
+        {
+            Transform parent = block.transform.parent;
+            screen.AppendFormat("  block #{0} {1} {2} colour {3}{4}{5}\n", block.BlockId, block.blockType, block.transform.position,
+                block.ColorIndex, parent ? " aggregate @" + parent.gameObject.GetInstanceID() : "", Joints(block.gameObject));
+        }
+        foreach (GameObject aggregate in GameObject.FindGameObjectsWithTag("Aggregate"))
+        {
+            screen.AppendFormat("  aggregate @{0}{1}\n", aggregate.GetInstanceID(), Joints(aggregate));
+        }
+        return screen.ToString();
+    }
+
+    // where the object's joints lead: a block by its id, an aggregate by its object's id
+    private static string Joints(GameObject from)
+    {
+        StringBuilder joints = new StringBuilder();
+        foreach (Joint joint in from.GetComponents<Joint>().Where(j => j.connectedBody))
+        {
+            Block other = joint.connectedBody.GetComponent<Block>();
+            joints.Append(other ? " joint->#" + other.BlockId : " joint->@" + joint.connectedBody.gameObject.GetInstanceID());
+        }
+        return joints.ToString();
+    }
+}
