@@ -112,18 +112,28 @@ public static class Program
         {
             screen.AppendLine("  " + drawn);
         }
-        screen.AppendLine("selector " + scene.selector.position);
+        screen.AppendLine("selector " + scene.selector.position + " at screen " + ToScreen(scene, scene.selector.position));
         foreach (Block block in blocks.toyBlocks.Values.Where(b => b).OrderBy(b => b.BlockId))
         {
             Transform parent = block.transform.parent;
-            screen.AppendFormat("  block #{0} {1} {2} colour {3}{4}{5}\n", block.BlockId, block.blockType, block.transform.position,
-                block.ColorIndex, parent ? " aggregate @" + parent.gameObject.GetInstanceID() : "", Joints(block.gameObject));
+            screen.AppendFormat("  block #{0} {1} {2} at screen {3} colour {4}{5}{6}\n", block.BlockId, block.blockType, block.transform.position,
+                ToScreen(scene, block.transform.position), block.ColorIndex, parent ? " aggregate @" + parent.gameObject.GetInstanceID() : "", Joints(block.gameObject));
         }
         foreach (GameObject aggregate in GameObject.FindGameObjectsWithTag("Aggregate"))
         {
             screen.AppendFormat("  aggregate @{0}{1}\n", aggregate.GetInstanceID(), Joints(aggregate));
         }
         return screen.ToString();
+    }
+
+    // where a point of the world shows on the screen, measured from the top left as a tap is
+    public static Vector2 ToScreen(Scene scene, Vector3 world)
+    {
+        Transform camera = scene.cameraManager.transform;
+        Vector3 view = Quaternion.Inverse(camera.rotation) * (world - camera.position);
+        float tan = Mathf.Tan(scene.cameraManager.GetComponent<Camera>().fieldOfView * 0.5f * Mathf.Deg2Rad);
+        float width = UnityEngine.Screen.width, height = UnityEngine.Screen.height;
+        return new Vector2((view.x / (view.z * tan * width / height) + 1f) * width / 2, (1f - view.y / (view.z * tan)) * height / 2);
     }
 
     // where the object's joints lead: a block by its id, an aggregate by its object's id

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -30,6 +31,23 @@ public class Game
         return Do("tap " + (rect.x + rect.width / 2) + " " + (rect.y + rect.height / 2));
     }
 
+    // taps where that point of the world shows on the screen
+    public Game TapAt(float x, float y, float z)
+    {
+        Vector2 point = Program.ToScreen(scene, new Vector3(x, y, z));
+        return Do(FormattableString.Invariant($"tap {point.x} {point.y}"));
+    }
+
+    public Block BlockAt(float x, float y, float z)
+    {
+        return Blocks.FirstOrDefault(b => b.transform.position == new Vector3(x, y, z));
+    }
+
+    public Block[] Blocks
+    {
+        get { return scene.blocksManager.toyBlocks.Values.Where(b => b).ToArray(); }
+    }
+
     public bool Shows(string text)
     {
         return Player.Screen.Any(d => d.text == text);
@@ -38,6 +56,11 @@ public class Game
     // from the title into editing the toy of that gallery entry
     public Game Edit(string toy)
     {
-        return Tap("Tap to Start").Tap(toy).Tap("Load").Do("tap 400 200");
+        Tap("Tap to Start");
+        if (!Shows(toy))
+        {
+            Do("drag -300 0");
+        }
+        return Tap(toy).Tap("Load").Do("tap 400 200");
     }
 }

@@ -298,6 +298,7 @@ public class GUIManager : MonoBehaviour
             manageGUIMenu();
         }
         manageGUIPlayPause();
+        manageGUIGizmos();
     }
 
     private void manageGUIGizmos()
@@ -722,7 +723,7 @@ public class GUIManager : MonoBehaviour
     public static bool IsOnStuff(Vector2 pos)
     {
         bool isOnStuff = false;
-        if (pos.y <= squareButtonSize)
+        if (pos.y <= squareButtonSize || (pos.x >= Screen.width - squareButtonSize && pos.y >= Screen.height - squareButtonSize))
         {
             isOnStuff = true;
         }
