@@ -53,7 +53,7 @@ public static class Program
             case "pinch/1":
                 for (int i = 0; i <= Steps + 1; i++)
                 {
-                    float half = 50f + args[0] / 2 * Math.Min(i, Steps) / Steps;
+                    float half = 150f + args[0] / 2 * Math.Min(i, Steps) / Steps;
                     TouchPhase phase = i == 0 ? TouchPhase.Began : i > Steps ? TouchPhase.Ended : TouchPhase.Moved;
                     Fingers(Finger(new Vector2(centre.x - half, centre.y), Vector2.zero, phase), Finger(new Vector2(centre.x + half, centre.y), Vector2.zero, phase));
                 }
@@ -117,11 +117,11 @@ public static class Program
         {
             Transform parent = block.transform.parent;
             screen.AppendFormat("  block #{0} {1} {2} at screen {3} colour {4}{5}{6}\n", block.BlockId, block.blockType, block.transform.position,
-                ToScreen(scene, block.transform.position), block.ColorIndex, parent ? " aggregate @" + parent.gameObject.GetInstanceID() : "", Joints(block.gameObject));
+                ToScreen(scene, block.transform.position), block.ColorIndex, parent ? " aggregate @" + parent.gameObject.GetInstanceID() : "", Body(block.gameObject));
         }
         foreach (GameObject aggregate in GameObject.FindGameObjectsWithTag("Aggregate"))
         {
-            screen.AppendFormat("  aggregate @{0}{1}\n", aggregate.GetInstanceID(), Joints(aggregate));
+            screen.AppendFormat("  aggregate @{0}{1}\n", aggregate.GetInstanceID(), Body(aggregate));
         }
         return screen.ToString();
     }
@@ -136,10 +136,18 @@ public static class Program
         return new Vector2((view.x / (view.z * tan * width / height) + 1f) * width / 2, (1f - view.y / (view.z * tan)) * height / 2);
     }
 
-    // where the object's joints lead: a block by its id, an aggregate by its object's id
-    private static string Joints(GameObject from)
+    // the object's gravity and force, and where its joints lead: a block by its id, an aggregate by its object's id
+    private static string Body(GameObject from)
     {
         StringBuilder joints = new StringBuilder();
+        if (from.rigidbody)
+        {
+            joints.Append(from.rigidbody.useGravity ? " gravity" : "");
+        }
+        if (from.constantForce)
+        {
+            joints.Append(" force " + from.constantForce.relativeForce + " torque " + from.constantForce.relativeTorque);
+        }
         foreach (Joint joint in from.GetComponents<Joint>().Where(j => j.connectedBody))
         {
             Block other = joint.connectedBody.GetComponent<Block>();

@@ -225,6 +225,7 @@ public class ToySerializer {
         
         
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
             FileStream fileStream = new FileStream(path,FileMode.Create);
             {
                 BinaryWriter writer = new BinaryWriter(fileStream);

@@ -61,6 +61,6 @@ public class Game
         {
             Do("drag -300 0");
         }
-        return Tap(toy).Tap("Load").Do("tap 400 200");
+        return Tap(toy).Tap("Load").Tap("help-screen-small");
     }
 }
