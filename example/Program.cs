@@ -32,8 +32,8 @@ public static class Program
     {
         string[] words = command.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
         float[] args = words.Skip(1).Select(w => float.Parse(w, CultureInfo.InvariantCulture)).ToArray();
-        int height = UnityEngine.Screen.height;
-        Vector2 centre = new Vector2(UnityEngine.Screen.width / 2, height / 2);
+        int height = Screen.height;
+        Vector2 centre = new Vector2(Screen.width / 2, height / 2);
         switch (words[0] + "/" + args.Length)
         {
             case "tap/2":
@@ -108,7 +108,7 @@ public static class Program
         screen.AppendFormat("{0} | {1} | camera {2} at {3} | tool {4} | component {5} | colour {6}\n",
             scene.guiManager.State, BlocksManager.IsPaused() ? "paused" : "playing", scene.cameraManager.Mode,
             scene.cameraManager.transform.position, blocks.CurrentTool, blocks.CurrentBlock.name, blocks.CurrentColorIndex);
-        foreach (Drawn drawn in Player.Screen)
+        foreach (Drawn drawn in Player.Record)
         {
             screen.AppendLine("  " + drawn);
         }
@@ -132,7 +132,7 @@ public static class Program
         Transform camera = scene.cameraManager.transform;
         Vector3 view = Quaternion.Inverse(camera.rotation) * (world - camera.position);
         float tan = Mathf.Tan(scene.cameraManager.GetComponent<Camera>().fieldOfView * 0.5f * Mathf.Deg2Rad);
-        float width = UnityEngine.Screen.width, height = UnityEngine.Screen.height;
+        float width = Screen.width, height = Screen.height;
         return new Vector2((view.x / (view.z * tan * width / height) + 1f) * width / 2, (1f - view.y / (view.z * tan)) * height / 2);
     }
 

@@ -367,7 +367,7 @@ public class ToySerializer {
                 Rigidbody aggrigidb = aggregable.transform.parent.rigidbody;
                 foreach(int id in saggr.joints) {
                     Block block = dictionary[id];
-                    manager.createJoint(aggrigidb,block.rigidbody,aggregable.blockType);
+                    manager.createJoint(aggrigidb,block.rigidbody,BlockType.Base);
                 }
             }
         }

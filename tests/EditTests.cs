@@ -60,7 +60,7 @@ public class EditTests
         game.Tap("color-selected");
         Assert.Equal(Tool.PaintBlock, game.scene.blocksManager.CurrentTool);
         game.Tap("paint-selected");
-        Drawn[] palette = Player.Screen.Where(d => d.text == "color" || d.text == "color-selected").ToArray();
+        Drawn[] palette = Player.Record.Where(d => d.text == "color" || d.text == "color-selected").ToArray();
         Assert.Equal(25, palette.Length);
         game.Do(Tap(palette[4])).TapAt(0, -1, -0.49f).TapAt(0, -1, -0.49f);
         Assert.Equal(4, block.ColorIndex);

@@ -27,7 +27,7 @@ public class Game
     // taps the middle of what the screen shows under that text or texture name
     public Game Tap(string text)
     {
-        Rect rect = Player.Screen.First(d => d.text == text).rect;
+        Rect rect = Player.Record.First(d => d.text == text).rect;
         return Do("tap " + (rect.x + rect.width / 2) + " " + (rect.y + rect.height / 2));
     }
 
@@ -50,7 +50,7 @@ public class Game
 
     public bool Shows(string text)
     {
-        return Player.Screen.Any(d => d.text == text);
+        return Player.Record.Any(d => d.text == text);
     }
 
     // from the title into editing the toy of that gallery entry

@@ -54,6 +54,21 @@ public class MenuTests
     }
 
     [Fact]
+    public void AggregateStartingWithADemicubeKeepsItsJointThroughSaveAndLoad()
+    {
+        string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "myToy");
+        Game game = new Game().Edit("Empty toy").Tap("magnet");
+        game.Tap("cube-selected").Tap("demiCube").TapAt(0, -1.5f, 0);
+        game.Tap("demiCube-selected").Tap("reactor").TapAt(0, -1, -0.49f);
+        ToySerializer.SaveToFile(path);
+        ToySerializer.LoadFromFile(path, game.scene.blocksManager);
+        game.Do("move 0 0");
+        Rigidbody demicube = game.BlockAt(0, -1, 0).transform.parent.rigidbody;
+        Assert.Contains(demicube.GetComponents<ConfigurableJoint>(), j => j.connectedBody == game.BlockAt(0, -1, -1).rigidbody);
+        Directory.Delete(Path.GetDirectoryName(path), true);
+    }
+
+    [Fact]
     public void WheelRotatedBeforePlayTurnsTheOtherWayAndIsSavedSo()
     {
         string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "myToy");

@@ -15,7 +15,6 @@ namespace UnityEngine
     public class GUIContent
     {
         public string text;
-        public Texture image;
 
         public GUIContent(string text)
         {
@@ -72,8 +71,7 @@ namespace UnityEngine
             for (int i = 0; i < contents.Length; i++)
             {
                 Rect cell = new Rect(position.x + i % xCount * width, position.y + i / xCount * height, width, height);
-                string text = contents[i].text ?? Name(contents[i].image);
-                if (Record(i == selected ? "cell*" : "cell", text, cell) && Clicked(cell))
+                if (Record(i == selected ? "cell*" : "cell", contents[i].text, cell) && Clicked(cell))
                 {
                     selected = i;
                 }

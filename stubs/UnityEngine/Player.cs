@@ -24,7 +24,7 @@ namespace UnityEngine
         private static readonly HashSet<MonoBehaviour> started = new HashSet<MonoBehaviour>();
 
         // what the GUI drew in the last frame: that is the screen
-        public static IReadOnlyList<Drawn> Screen { get { return GUI.drawn; } }
+        public static IReadOnlyList<Drawn> Record { get { return GUI.drawn; } }
 
         // an empty scene on a screen of that size
         public static void NewScene(int width, int height)
@@ -33,8 +33,8 @@ namespace UnityEngine
             behaviours.Clear();
             destroyQueue.Clear();
             started.Clear();
-            UnityEngine.Screen.width = width;
-            UnityEngine.Screen.height = height;
+            Screen.width = width;
+            Screen.height = height;
             Time.time = 0f;
             Input.SetFrame(new FrameInput());
             GUI.BeginFrame(null, null);
@@ -89,7 +89,7 @@ namespace UnityEngine
 
         private static Vector2 ToGUI(Vector3 screenPoint)
         {
-            return new Vector2(screenPoint.x, UnityEngine.Screen.height - screenPoint.y);
+            return new Vector2(screenPoint.x, Screen.height - screenPoint.y);
         }
 
         private static List<MonoBehaviour> Live()
