@@ -122,6 +122,7 @@ public class MenuTests
 
         game.Tap("magnet");
         Assert.Equal(CameraMode.Quake, game.scene.cameraManager.Mode);
+        Assert.Equal(5, game.Blocks.Length);
         Vector3 forward = camera.forward;
         game.Do("look 100 0");
         Assert.True(Vector3.Dot(forward, camera.forward) < 0.98f);
