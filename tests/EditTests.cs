@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -62,12 +61,12 @@ public class EditTests
         game.Tap("paint-selected");
         Drawn[] palette = Player.Record.Where(d => d.text == "color" || d.text == "color-selected").ToArray();
         Assert.Equal(25, palette.Length);
-        game.Do(Tap(palette[4])).TapAt(0, -1, -0.49f).TapAt(0, -1, -0.49f);
+        game.Tap(palette[4]).TapAt(0, -1, -0.49f).TapAt(0, -1, -0.49f);
         Assert.Equal(4, block.ColorIndex);
         Assert.Equal(GUIManager.GetColor(4), block.GetComponent<Renderer>().material.color);
         Assert.Equal("Mobile/Transparent/Vertex Color", block.GetComponent<Renderer>().material.shader.name);
 
-        game.Tap("paint-selected").Do(Tap(palette[5])).TapAt(0, -1, -0.49f);
+        game.Tap("paint-selected").Tap(palette[5]).TapAt(0, -1, -0.49f);
         Assert.Equal(5, block.ColorIndex);
         Assert.Equal("Diffuse", block.GetComponent<Renderer>().material.shader.name);
         Assert.Equal(22, game.BlockAt(0, 0, 0).ColorIndex);
@@ -161,10 +160,5 @@ public class EditTests
         game.TapAt(0.87f, 2.7f, -0.7f);
         Assert.Equal(5, game.Blocks.Length);
         Assert.Equal(BlockType.Base, game.BlockAt(0, 2, 0).blockType);
-    }
-
-    private static string Tap(Drawn button)
-    {
-        return FormattableString.Invariant($"tap {button.rect.x + button.rect.width / 2} {button.rect.y + button.rect.height / 2}");
     }
 }

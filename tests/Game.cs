@@ -27,8 +27,12 @@ public class Game
     // taps the middle of what the screen shows under that text or texture name
     public Game Tap(string text)
     {
-        Rect rect = Player.Record.First(d => d.text == text).rect;
-        return Do("tap " + (rect.x + rect.width / 2) + " " + (rect.y + rect.height / 2));
+        return Tap(Player.Record.First(d => d.text == text));
+    }
+
+    public Game Tap(Drawn drawn)
+    {
+        return Do(FormattableString.Invariant($"tap {drawn.rect.x + drawn.rect.width / 2} {drawn.rect.y + drawn.rect.height / 2}"));
     }
 
     // taps where that point of the world shows on the screen

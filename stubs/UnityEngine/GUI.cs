@@ -99,10 +99,16 @@ namespace UnityEngine
             return image ? image.name : "";
         }
 
+        // the control's rectangle on the screen, moved by the scroll view it stands in
+        private static Rect OnScreen(Rect position)
+        {
+            return new Rect(position.x + offset.x, position.y + offset.y, position.width, position.height);
+        }
+
         // records what is drawn, in screen coordinates; false when a scroll view clips it all
         private static bool Record(string kind, string text, Rect position)
         {
-            Rect onScreen = new Rect(position.x + offset.x, position.y + offset.y, position.width, position.height);
+            Rect onScreen = OnScreen(position);
             if (clip.HasValue && !clip.Value.Overlaps(onScreen))
             {
                 return false;
@@ -114,7 +120,7 @@ namespace UnityEngine
         // as Unity: the control that the finger went down on takes the click when it comes up inside it, and uses it
         private static bool Clicked(Rect position)
         {
-            Rect onScreen = new Rect(position.x + offset.x, position.y + offset.y, position.width, position.height);
+            Rect onScreen = OnScreen(position);
             if (clip.HasValue && (press.HasValue && !clip.Value.Contains(press.Value) || click.HasValue && !clip.Value.Contains(click.Value)))
             {
                 return false;
