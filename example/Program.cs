@@ -105,19 +105,19 @@ public static class Program
     {
         BlocksManager blocks = scene.blocksManager;
         StringBuilder screen = new StringBuilder();
-        screen.AppendFormat("{0} | {1} | camera {2} at {3} | tool {4} | component {5} | colour {6}\n",
-            scene.guiManager.State, BlocksManager.IsPaused() ? "paused" : "playing", scene.cameraManager.Mode,
-            scene.cameraManager.transform.position, blocks.CurrentTool, blocks.CurrentBlock.name, blocks.CurrentColorIndex);
+        screen.AppendFormat("{0} | {1} | camera {2} at {3} rotation {4} | tool {5} | component {6} | colour {7}\n",
+            scene.guiManager.State, BlocksManager.IsPaused() ? "paused" : "playing", scene.cameraManager.Mode, scene.cameraManager.transform.position,
+            scene.cameraManager.transform.eulerAngles, blocks.CurrentTool, blocks.CurrentBlock.name, blocks.CurrentColorIndex);
         foreach (Drawn drawn in Player.Record)
         {
             screen.AppendLine("  " + drawn);
         }
-        screen.AppendLine("selector " + scene.selector.position + " at screen " + ToScreen(scene, scene.selector.position));
+        screen.AppendLine("selector " + scene.selector.position + " top at screen " + ToScreen(scene, scene.selector.position + Vector3.up * 0.5f));
         foreach (Block block in blocks.toyBlocks.Values.Where(b => b).OrderBy(b => b.BlockId))
         {
             Transform parent = block.transform.parent;
-            screen.AppendFormat("  block #{0} {1} {2} at screen {3} colour {4}{5}{6}\n", block.BlockId, block.blockType, block.transform.position,
-                ToScreen(scene, block.transform.position), block.ColorIndex, parent ? " aggregate @" + parent.gameObject.GetInstanceID() : "", Body(block.gameObject));
+            screen.AppendFormat("  block #{0} {1} {2} rotation {3} at screen {4} colour {5}{6}{7}\n", block.BlockId, block.blockType, block.transform.position,
+                block.transform.eulerAngles, ToScreen(scene, block.transform.position), block.ColorIndex, parent ? " aggregate @" + parent.gameObject.GetInstanceID() : "", Body(block.gameObject));
         }
         foreach (GameObject aggregate in GameObject.FindGameObjectsWithTag("Aggregate"))
         {

@@ -187,6 +187,7 @@ namespace UnityEngine
                 }
                 else
                 {
+                    ex = (float)Math.PI / 2f * Math.Sign(-m12);
                     ey = (float)Math.Atan2(-2f * (x * z - w * y), 1f - 2f * (y * y + z * z));
                     ez = 0f;
                 }
