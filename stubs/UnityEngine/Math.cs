@@ -179,9 +179,9 @@ namespace UnityEngine
             {
                 float m12 = 2f * (y * z - w * x);
                 float ex, ey, ez;
-                ex = (float)Math.Asin(Mathf.Clamp(-m12, -1f, 1f));
                 if (Math.Abs(m12) < 0.9999f)
                 {
+                    ex = (float)Math.Asin(-m12);
                     ey = (float)Math.Atan2(2f * (x * z + w * y), 1f - 2f * (x * x + y * y));
                     ez = (float)Math.Atan2(2f * (x * y + w * z), 1f - 2f * (x * x + z * z));
                 }
