@@ -27,10 +27,14 @@ public static class Program
         }
     }
 
-    // runs one command, then the frames until the screen settles; false when the command is unknown
+    // runs one command, then the frames until the screen settles; false when the command is unknown or a value is no number
     public static bool Run(Scene scene, string command)
     {
         string[] words = command.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        if (!words.Skip(1).All(w => float.TryParse(w, NumberStyles.Float, CultureInfo.InvariantCulture, out _)))
+        {
+            return false;
+        }
         float[] args = words.Skip(1).Select(w => float.Parse(w, CultureInfo.InvariantCulture)).ToArray();
         int height = Screen.height;
         Vector2 centre = new Vector2(Screen.width / 2, height / 2);

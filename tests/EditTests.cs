@@ -48,7 +48,8 @@ public class EditTests
         game.TapAt(0, 1, -0.49f).TapAt(0, 1, -0.49f);
         Block reactor = game.BlockAt(0, 1, -1);
         Assert.Equal(BlockType.Reactor, reactor.blockType);
-        Assert.Contains(tower.GetComponents<ConfigurableJoint>(), j => j.connectedBody == reactor.rigidbody);
+        Assert.Equal(2, reactor.neighbors.Count);
+        Assert.Single(tower.GetComponents<ConfigurableJoint>(), j => j.connectedBody == reactor.rigidbody);
     }
 
     [Fact]

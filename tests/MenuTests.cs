@@ -115,9 +115,11 @@ public class MenuTests
         Assert.InRange(zoomed, 4.01f, 9f);
         game.Do("pinch 300");
         Assert.Equal(4f, Vector3.Distance(target, camera.position), 2);
-        game.Do("pinch -300");
-        Assert.True(Vector3.Distance(target, camera.position) > 10.5f);
         game.TapAt(0, 0, 0);
+        Assert.Equal(10f, Vector3.Distance(game.scene.selector.position, camera.position), 1);
+        game.Do("pinch -300");
+        Assert.True(Vector3.Distance(game.scene.selector.position, camera.position) > 10.5f);
+        game.TapAt(0, -1, 0);
         Assert.Equal(10f, Vector3.Distance(game.scene.selector.position, camera.position), 1);
 
         game.Tap("magnet");

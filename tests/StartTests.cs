@@ -9,6 +9,7 @@ public class StartTests
     {
         Game game = new Game();
         Assert.True(game.Shows("Tap to Start"));
+        Assert.False(Program.Run(game.scene, "tap 4OO 240"));
         game.Tap("Tap to Start");
         Assert.Equal(GUIState.Gallery, game.scene.guiManager.State);
         Assert.True(game.Shows("Select a toy") && game.Shows("Empty toy") && game.Shows("Copter"));

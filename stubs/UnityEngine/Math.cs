@@ -260,6 +260,7 @@ namespace UnityEngine
 
         public static float Round(float f) { return (float)Math.Round(f); }
         public static float Max(float a, float b) { return a > b ? a : b; }
+        public static float Abs(float f) { return Math.Abs(f); }
         public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
         public static float Tan(float f) { return (float)Math.Tan(f); }
         public static float Clamp(float value, float min, float max) { return value < min ? min : value > max ? max : value; }

@@ -1058,7 +1058,7 @@ public class BlocksManager : MonoBehaviour {
                 List<Transform> enqueued = new List<Transform>();
                 foreach (Block neighbor in newB.neighbors)
                 {
-                    if (neighbor.tag == "Aggregable")
+                    if (neighbor.tag == "Aggregable" && !enqueued.Contains(neighbor.transform.parent))
                     {
                         enqueued.Add(neighbor.transform.parent);
                         createJoint(neighbor.transform.parent.gameObject.rigidbody, newBlock.rigidbody, BlockType.Reactor);
@@ -1216,7 +1216,7 @@ public class BlocksManager : MonoBehaviour {
         Vector3[] mountPoints = b.GetMountPoints();
         foreach (Vector3 v in mountPoints)//search a neighbor in every direction
         {
-            if (toyBlocks.ContainsKey(Round(v)))
+            if (toyBlocks.ContainsKey(Round(v)) && !b.neighbors.Contains(toyBlocks[Round(v)]))
             {
                 b.neighbors.Add(toyBlocks[Round(v)]);
                 toyBlocks[Round(v)].neighbors.Add(b);
@@ -1306,7 +1306,7 @@ public class BlocksManager : MonoBehaviour {
         {
             b = queue.Dequeue();
             beingExplored.Add(b);
-            if (b.tag == "Aggregable")
+            if (b.tag == "Non-aggregable")
             {
                 b.transform.parent = aggregate.transform;
             }

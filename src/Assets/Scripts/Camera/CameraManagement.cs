@@ -117,7 +117,7 @@ public class CameraManagement : MonoBehaviour {
         if (cameraMode == CameraMode.Orbital && target) {
             if (adjustingDistance) {
                 distance = Mathf.Lerp(distance, targetDistance + deltaPinchDistance * zoomPinchSpeed * Time.smoothDeltaTime, Time.smoothDeltaTime * followSpeed);
-                if (distance <= targetDistance + 0.01f) {
+                if (Mathf.Abs(distance - targetDistance) <= 0.01f) {
                     adjustingDistance = false;
                 }
             }
