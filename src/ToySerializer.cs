@@ -165,8 +165,8 @@ public class ToySerializer {
 
         GameObject[] ags = GameObject.FindGameObjectsWithTag("Aggregate");
         foreach(GameObject aggregate in ags) {
-            SerializedAggregate sf = new SerializedAggregate();
-            toy.aggregates.Add(sf);
+            SerializedAggregate saggr = new SerializedAggregate();
+            toy.aggregates.Add(saggr);
 
             foreach(Transform child in aggregate.transform) {
                 SerializedAggregableBlock sblock = new SerializedAggregableBlock();
@@ -176,24 +176,24 @@ public class ToySerializer {
                 sblock.type = (int)b.blockType;
                 sblock.color = b.ColorIndex;
                 sblock.id = b.BlockId;
-                sf.blocks.Add(sblock);
+                saggr.blocks.Add(sblock);
             }
             ConfigurableJoint[] joints = aggregate.GetComponents<ConfigurableJoint>();
             foreach(ConfigurableJoint joint in joints) {
                 if(joint.connectedBody && !joint.connectedBody.GetComponent<Aggregate>()) {
                     Block conBlock = joint.connectedBody.GetComponent<Block>();
-                    sf.AddJointTo(conBlock.BlockId);
+                    saggr.AddJointTo(conBlock.BlockId);
                 }
             }
             
         }
 
         GameObject[] nags = GameObject.FindGameObjectsWithTag("Non-aggregable");
-        foreach(GameObject aggregate in nags) {
+        foreach(GameObject nonAggregable in nags) {
             SerializedNonAggregableBlock sblock = new SerializedNonAggregableBlock();
-            sblock.position = new SerializedVector3(BlocksManager.Round(aggregate.transform.position));
-            sblock.rotation = new SerializedVector3(aggregate.transform.eulerAngles);
-            Block b = aggregate.gameObject.GetComponent<Block>();
+            sblock.position = new SerializedVector3(BlocksManager.Round(nonAggregable.transform.position));
+            sblock.rotation = new SerializedVector3(nonAggregable.transform.eulerAngles);
+            Block b = nonAggregable.gameObject.GetComponent<Block>();
             if(b.blockType == BlockType.Wheel) {
                 sblock.force = new SerializedVector3(b.memoryRelativeTorque);
             }
@@ -206,7 +206,7 @@ public class ToySerializer {
             
             toy.nonAggregableBlocks.Add(sblock);
 
-            ConfigurableJoint[] joints = aggregate.GetComponents<ConfigurableJoint>();
+            ConfigurableJoint[] joints = nonAggregable.GetComponents<ConfigurableJoint>();
             foreach(ConfigurableJoint joint in joints) {
                 if(joint.connectedBody && !joint.connectedBody.GetComponent<Aggregate>()) {
                     Block conBlock = joint.connectedBody.GetComponent<Block>();
@@ -274,8 +274,8 @@ public class ToySerializer {
 			break;
         }
         try {
-            TextAsset o = Resources.Load(toyprefab) as TextAsset;
-            Stream stream = new MemoryStream(o.bytes);
+            TextAsset textAsset = Resources.Load(toyprefab) as TextAsset;
+            Stream stream = new MemoryStream(textAsset.bytes);
             BinaryReader reader = new BinaryReader(stream);
             toy.load(reader);
             reader.Close();

@@ -1197,9 +1197,9 @@ public class BlocksManager : MonoBehaviour {
         }
 
         //reorganize aggregations in case of errors
-        foreach (GameObject nonAggregable in GameObject.FindGameObjectsWithTag("Aggregable"))
+        foreach (GameObject aggregable in GameObject.FindGameObjectsWithTag("Aggregable"))
         {
-            this.tryToReconnect(nonAggregable.GetComponent<Block>());
+            this.tryToReconnect(aggregable.GetComponent<Block>());
         }
     }
 
