@@ -19,8 +19,7 @@ public class ToySerializer {
             z = reader.ReadDouble();
         }
         public Vector3 toVector3() {
-            Vector3 res = new Vector3((float)x,(float)y,(float)z);
-            return res;
+            return new Vector3((float)x,(float)y,(float)z);
         }        
     }
 
@@ -163,8 +162,7 @@ public class ToySerializer {
     public static void SaveToFile(string path) {
         SerializedToy toy = new SerializedToy();
 
-        GameObject[] ags = GameObject.FindGameObjectsWithTag("Aggregate");
-        foreach(GameObject aggregate in ags) {
+        foreach(GameObject aggregate in GameObject.FindGameObjectsWithTag("Aggregate")) {
             SerializedAggregate saggr = new SerializedAggregate();
             toy.aggregates.Add(saggr);
 
@@ -188,12 +186,11 @@ public class ToySerializer {
             
         }
 
-        GameObject[] nags = GameObject.FindGameObjectsWithTag("Non-aggregable");
-        foreach(GameObject nonAggregable in nags) {
+        foreach(GameObject nonAggregable in GameObject.FindGameObjectsWithTag("Non-aggregable")) {
             SerializedNonAggregableBlock sblock = new SerializedNonAggregableBlock();
             sblock.position = new SerializedVector3(BlocksManager.Round(nonAggregable.transform.position));
             sblock.rotation = new SerializedVector3(nonAggregable.transform.eulerAngles);
-            Block b = nonAggregable.gameObject.GetComponent<Block>();
+            Block b = nonAggregable.GetComponent<Block>();
             if(b.blockType == BlockType.Wheel) {
                 sblock.force = new SerializedVector3(b.memoryRelativeTorque);
             }

@@ -153,7 +153,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get { return (Transform)components[0]; } }
-        public GameObject gameObject { get { return this; } }
         public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
         public ConstantForce constantForce { get { return GetComponent<ConstantForce>(); } }
 

@@ -136,7 +136,7 @@ public class BlocksManager : MonoBehaviour {
 
 	public void Desactivate()
 	{
-		inactive = true;;
+		inactive = true;
 	}
 
     void Update()
@@ -231,7 +231,7 @@ public class BlocksManager : MonoBehaviour {
 					if(touch.phase == TouchPhase.Ended && GUIManager.deploy == Deploy.Nothing)
 					{ 
 						//shoot rays to the touch point (unless user taps into control menu)
-                        if(!GUIManager.IsOnStuff( Input.GetTouch(0).position))
+                        if(!GUIManager.IsOnStuff( touch.position))
 						{
 							screenTapped = true;
 						}
@@ -253,8 +253,7 @@ public class BlocksManager : MonoBehaviour {
                         Vector3 spawnPoint;
                         if (!hit.collider.GetComponent<Block>())
                         {
-                            spawnPoint = hit.point;
-                            spawnPoint = new Vector3(Mathf.Round(spawnPoint.x), -2f, Mathf.Round(hit.point.z));
+                            spawnPoint = new Vector3(Mathf.Round(hit.point.x), -2f, Mathf.Round(hit.point.z));
                             spawnPoint = Round(spawnPoint);
                         }
                         else
@@ -318,8 +317,7 @@ public class BlocksManager : MonoBehaviour {
                         Vector3 spawnPoint;
                         if (!hit.collider.GetComponent<Block>())
                         {
-                            spawnPoint = hit.point;
-                            spawnPoint = new Vector3(Mathf.Round(spawnPoint.x), -2f, Mathf.Round(hit.point.z));
+                            spawnPoint = new Vector3(Mathf.Round(hit.point.x), -2f, Mathf.Round(hit.point.z));
                             spawnPoint = Round(spawnPoint);
                         }
                         else
@@ -633,7 +631,7 @@ public class BlocksManager : MonoBehaviour {
                             jointsFromMe.AddRange(neighborParent.GetComponents<ConfigurableJoint>());
                             beingExplored.Add(neighborParent);
                             //iterate over all the blocks of the aggregate referenced by 'neighborParent'
-                            List<Transform> children = new System.Collections.Generic.List<Transform>(neighborParent.childCount);
+                            List<Transform> children = new List<Transform>(neighborParent.childCount);
                             foreach (Transform blk in neighborParent)
                             {
                                 children.Add(blk);
@@ -653,12 +651,8 @@ public class BlocksManager : MonoBehaviour {
                     if (!beingExplored.Contains(parent))
                     {
                         //save its joints
-                        List<ConfigurableJoint> j = parent.GetComponent<Aggregate>().GetJointsToMe();
-                        if (j.Count > 0)
-                            jointsToMe.AddRange(j);
-                        ConfigurableJoint[] js = parent.GetComponents<ConfigurableJoint>();
-                        if (js.Length > 0)
-                            jointsFromMe.AddRange(parent.GetComponents<ConfigurableJoint>());
+                        jointsToMe.AddRange(parent.GetComponent<Aggregate>().GetJointsToMe());
+                        jointsFromMe.AddRange(parent.GetComponents<ConfigurableJoint>());
                         beingExplored.Add(parent);
                     }
                 }
@@ -835,7 +829,7 @@ public class BlocksManager : MonoBehaviour {
         {
             if (aggregate.GetComponent<Rigidbody>())
             {
-                (aggregate.GetComponent("Rigidbody") as Rigidbody).useGravity = !pause;
+                aggregate.GetComponent<Rigidbody>().useGravity = !pause;
             }
         }
         foreach (GameObject nonAggregable in GameObject.FindGameObjectsWithTag("Non-aggregable"))
@@ -978,8 +972,7 @@ public class BlocksManager : MonoBehaviour {
         }
         else
         {//otherwise, use ground's mounting-point
-            spawnPoint = hit.point;
-            spawnPoint = new Vector3(Mathf.Round(spawnPoint.x), -1f, Mathf.Round(hit.point.z));
+            spawnPoint = new Vector3(Mathf.Round(hit.point.x), -1f, Mathf.Round(hit.point.z));
         }
         spawnPoint = Round(spawnPoint);//would be needed for touched block
 
@@ -1121,7 +1114,7 @@ public class BlocksManager : MonoBehaviour {
         Block block = newBlock.GetComponent("Block") as Block;
         block.BlockId = this.NextBlockId;
 
-        block.GetComponent<Block>().ColorIndex = currentColorIndex;
+        block.ColorIndex = currentColorIndex;
 
         if(GUIManager.isTransparentColor(currentColorIndex))
         {

@@ -101,7 +101,7 @@ public class CameraManagement : MonoBehaviour {
             if (needToUpdateTarget) {
                 Block block = blockManager.GetSelectedBlock();
                 if (block) {
-                    target.parent = blockManager.GetSelectedBlock().transform;
+                    target.parent = block.transform;
                 }
                 needToUpdateTarget = false;
                 smoothDistance = true;
