@@ -31,11 +31,14 @@ public static class Program
     public static bool Run(Scene scene, string command)
     {
         string[] words = command.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
-        if (!words.Skip(1).All(w => float.TryParse(w, NumberStyles.Float, CultureInfo.InvariantCulture, out _)))
+        float[] args = new float[words.Length - 1];
+        for (int i = 0; i < args.Length; i++)
         {
-            return false;
+            if (!float.TryParse(words[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out args[i]))
+            {
+                return false;
+            }
         }
-        float[] args = words.Skip(1).Select(w => float.Parse(w, CultureInfo.InvariantCulture)).ToArray();
         int height = Screen.height;
         Vector2 centre = new Vector2(Screen.width / 2, height / 2);
         switch (words[0] + "/" + args.Length)
